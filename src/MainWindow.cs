@@ -2282,7 +2282,7 @@ public class MainWindow : Form
                   }
                   if (deviceId == 0xff)
                   {//bootloader update
-                    String currentBootloaderVersion = Encoding.UTF8.GetString(this.curBootloaderVersion);
+                    String currentBootloaderVersion = Encoding.UTF8.GetString(this.curBtlVersion);
                     if (newFwVersionString.CompareTo(newPlainFwVersion) < 0)
                     {
                       this.ShowMsgBox("Update", "New FW is not compatible!");
