@@ -53,6 +53,7 @@ namespace FWUpdater
     private readonly ConcurrentQueue<byte[]> rxFrames = new ConcurrentQueue<byte[]>();
     private readonly List<byte> rxBuffer = new List<byte>();
     private SerialPort serialPort;
+    private Thread reader;
     private byte[] sessionKey;
     private ushort counter;
     private int rssiSize;
@@ -76,6 +77,11 @@ namespace FWUpdater
       {
         return UsbConnectState_t.connectNoUsb;
       }
+      if (this.reader != null && this.reader != Thread.CurrentThread)
+      {
+        // the last reader must not read what the device sends on the new port
+        this.reader.Join(500);
+      }
       SerialPort port = new SerialPort(portName, 115200, Parity.None, 8, StopBits.One);
       port.ReadTimeout = 100;
       try
@@ -88,27 +94,23 @@ namespace FWUpdater
       }
       this.rxBuffer.Clear();
       this.serialPort = port;
-      Thread reader = new Thread(() => this.ReadPort(port));
-      reader.IsBackground = true;
-      reader.Start();
+      this.reader = new Thread(() => this.ReadPort(port));
+      this.reader.IsBackground = true;
+      this.reader.Start();
       return UsbConnectState_t.connectOk;
     }
 
     /// <summary>
-    /// closes the port and ends the session; does not wait for the reading thread
+    /// ends the session; the reading thread closes the port once its last read returns,
+    /// and CloseUsbPort does not wait for it, since it may be inside a Control.Invoke
     /// </summary>
     public void CloseUsbPort()
     {
-      SerialPort port = this.serialPort;
       this.serialPort = null;
       this.sessionKey = null;
       byte[] frame;
       while (this.rxFrames.TryDequeue(out frame))
       {
-      }
-      if (port != null)
-      {
-        port.Close();
       }
     }
 
@@ -200,25 +202,31 @@ namespace FWUpdater
     private void ReadPort(SerialPort port)
     {
       byte[] buffer = new byte[1024];
-      while (port == this.serialPort)
+      try
       {
-        int count;
-        try
+        while (port == this.serialPort)
         {
-          count = port.Read(buffer, 0, buffer.Length);
+          int count;
+          try
+          {
+            count = port.Read(buffer, 0, buffer.Length);
+          }
+          catch (TimeoutException)
+          {
+            continue;
+          }
+          if (port == this.serialPort && this.CutFrames(buffer, count))
+          {
+            this.mainWindow.ReadUsbRxData();
+          }
         }
-        catch (TimeoutException)
-        {
-          continue;
-        }
-        catch (Exception)
-        {
-          break;
-        }
-        if (port == this.serialPort && this.CutFrames(buffer, count))
-        {
-          this.mainWindow.ReadUsbRxData();
-        }
+      }
+      catch (IOException)
+      {
+      }
+      finally
+      {
+        port.Close();
       }
     }
 

@@ -1983,7 +1983,6 @@ public class MainWindow : Form
                 this.statusLabel.Text = "Image file not valid";
             }
           }
-        }
         else
         {
           Array.Copy(imageContent, versionAdrConfig, 16);
@@ -2017,6 +2016,7 @@ public class MainWindow : Form
             this.ShowMsgBox("Update", "Update image header not valid!");
             this.statusLabel.Text = "Update image header not valid";
           }
+        }
         }
       }
       return -1;
