@@ -1106,8 +1106,8 @@ public class MainWindow : Form
             {
               this.ipSettingOn = false;
               this.ShowMsgBox("IP setting", "Device will reboot, please connect again");
-              this.statusLabel.Text = "IP setting succeeded!";
               this.ClosePort();
+              this.statusLabel.Text = "IP setting succeeded!";
             }
             else
             {

@@ -83,6 +83,14 @@ namespace FWUpdater.Device
       byte cmd = frame[7];
       ushort frameCounter = (ushort)(frame[9] | (frame[10] << 8));
       byte[] payload = frame.Skip(12).Take(frame[11]).ToArray();
+      if (type == DoneAck)
+      {
+        if (cluster == 0x01 && cmd == 0x03)
+        {
+          this.counter++;
+        }
+        return;
+      }
       if ((frame[5] & 0x04) != 0)
       {
         if (this.sessionKey == null)
@@ -91,14 +99,6 @@ namespace FWUpdater.Device
           return;
         }
         payload = Crypt(this.sessionKey, frameCounter, payload);
-      }
-      if (type == DoneAck)
-      {
-        if (cluster == 0x01 && cmd == 0x03)
-        {
-          this.counter++;
-        }
-        return;
       }
       if (cluster != 0x01 || (cmd != 0x00 && cmd != 0x03 && cmd != 0x15))
       {
@@ -360,7 +360,7 @@ namespace FWUpdater.Device
         if (cmd == 0x03)
         {
           this.files[path] = payload.Skip(69).Take(payload[68]).ToArray();
-          Console.WriteLine("file {0} written: {1}", path, Text(this.files[path]));
+          Console.WriteLine("file {0} written: {1}", path, BitConverter.ToString(this.files[path]));
           this.Reply(Done, new byte[] { 1 });
         }
         else if (this.files.TryGetValue(path, out content))

@@ -11,7 +11,7 @@ namespace FWUpdater.Device
   /// updater opens the slave side, of which this class keeps a handle open so
   /// that the updater can close and reopen the port
   /// </summary>
-  internal class Pty
+  public class Pty
   {
     private const int O_RDWR = 2;
     private const int O_NOCTTY = 0x100;

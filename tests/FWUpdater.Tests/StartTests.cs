@@ -12,16 +12,7 @@ namespace FWUpdater.Tests
     [Fact]
     public void OpensOnTheStartPageWithThePortsThatWmiLists()
     {
-      string folder = Path.Combine(Path.GetTempPath(), "Win32_PnPEntity");
-      Directory.CreateDirectory(folder);
-      string entry = Path.Combine(folder, "test-entity");
-      File.WriteAllLines(entry, new[]
-      {
-        "Name=USB Serial Device (COM7)",
-        "PNPDeviceID=USB\\VID_0403&PID_6001\\A100",
-        "Description=USB Serial Device",
-        "Manufacturer=Maker",
-      });
+      string entry = FileEntity("COM7");
       try
       {
         using (UpdaterWindow window = new UpdaterWindow())
@@ -37,6 +28,24 @@ namespace FWUpdater.Tests
       {
         File.Delete(entry);
       }
+    }
+
+    /// <summary>
+    /// files a serial port for the WMI stand-in
+    /// </summary>
+    internal static string FileEntity(string port)
+    {
+      string folder = Path.Combine(Path.GetTempPath(), "Win32_PnPEntity");
+      Directory.CreateDirectory(folder);
+      string entry = Path.Combine(folder, "test-entity");
+      File.WriteAllLines(entry, new[]
+      {
+        "Name=USB Serial Device (" + port + ")",
+        "PNPDeviceID=USB\\VID_0403&PID_6001\\A100",
+        "Description=USB Serial Device",
+        "Manufacturer=Maker",
+      });
+      return entry;
     }
   }
 }
