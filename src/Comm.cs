@@ -52,7 +52,7 @@ namespace FWUpdater
     private readonly object sendLock = new object();
     private readonly ConcurrentQueue<byte[]> rxFrames = new ConcurrentQueue<byte[]>();
     private readonly List<byte> rxBuffer = new List<byte>();
-    private SerialPort serialPort;
+    private volatile SerialPort serialPort;
     private Thread reader;
     private byte[] sessionKey;
     private ushort counter;
