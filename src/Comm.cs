@@ -160,18 +160,25 @@ namespace FWUpdater
     }
 
     /// <summary>
-    /// sends frameParam as one frame, counted and, with the aes flag, encrypted
+    /// sends frameParam as one frame, counted and, with the aes flag, encrypted;
+    /// nothing once the port is closed, as a handler may still answer a frame then
     /// </summary>
     public void SendUsbData()
     {
       lock (this.sendLock)
       {
-        this.counter++;
+        SerialPort port = this.serialPort;
+        byte[] key = this.sessionKey;
         MainWindow.ControlStruct_t ctrl = this.frameParam.pldCtrl;
+        if (port == null || (ctrl.aes != 0 && key == null))
+        {
+          return;
+        }
+        this.counter++;
         byte[] payload = this.frameParam.len == 0 ? new byte[0] : this.frameParam.inByte.Mid(0, this.frameParam.len);
         if (ctrl.aes != 0)
         {
-          payload = Crypt(this.sessionKey, this.counter, payload);
+          payload = Crypt(key, this.counter, payload);
         }
         byte[] frame = new byte[]
         {
@@ -181,12 +188,7 @@ namespace FWUpdater
           (byte)(this.counter & 0xFF), (byte)(this.counter >> 8), (byte)payload.Length,
         }.Append(payload);
         ushort crc = FrameCrc(frame, frame.Length);
-        frame = frame.Append(new byte[] { (byte)(crc & 0xFF), (byte)(crc >> 8) });
-        SerialPort port = this.serialPort;
-        if (port != null)
-        {
-          port.Write(frame, 0, frame.Length);
-        }
+        port.Write(frame.Append(new byte[] { (byte)(crc & 0xFF), (byte)(crc >> 8) }), 0, frame.Length + CrcSize);
       }
     }
 

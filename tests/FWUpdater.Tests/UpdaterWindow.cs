@@ -140,17 +140,17 @@ namespace FWUpdater.Tests
 
     public void Dispose()
     {
-      this.disposed = true;
+      this.window.Invoke(new Action(() => this.Field<Comm>("commHandler").CloseUsbPort()));
+      Thread.Sleep(500);
       this.window.Invoke(new Action(() =>
       {
         foreach (string timer in new[] { "refreshUsbPortTimer", "restartTimer", "fwUpdateTimer" })
         {
           this.Field<System.Timers.Timer>(timer).Stop();
         }
-        this.Field<Comm>("commHandler").CloseUsbPort();
+        this.window.Close();
       }));
-      Thread.Sleep(500);
-      this.window.Invoke(new Action(this.window.Close));
+      this.disposed = true;
     }
 
     private void AnswerDialogs()
