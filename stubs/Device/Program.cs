@@ -88,22 +88,24 @@ namespace FWUpdater.Device
     /// </summary>
     private static byte[] NextFrame(List<byte> received)
     {
-      while (received.Count >= 2 && (received[0] != 0x55 || received[1] != 0xAA))
+      while (true)
       {
+        while (received.Count >= 2 && (received[0] != 0x55 || received[1] != 0xAA))
+        {
+          received.RemoveAt(0);
+        }
+        if (received.Count < 12 || received.Count < 14 + received[11])
+        {
+          return null;
+        }
+        byte[] frame = received.Take(14 + received[11]).ToArray();
+        if (BitConverter.ToUInt16(frame, frame.Length - 2) == AccessComponent.Crc16(frame.Take(frame.Length - 2).ToArray()))
+        {
+          received.RemoveRange(0, frame.Length);
+          return frame;
+        }
         received.RemoveAt(0);
       }
-      if (received.Count < 12 || received.Count < 14 + received[11])
-      {
-        return null;
-      }
-      byte[] frame = received.Take(14 + received[11]).ToArray();
-      if (BitConverter.ToUInt16(frame, frame.Length - 2) != AccessComponent.Crc16(frame.Take(frame.Length - 2).ToArray()))
-      {
-        received.RemoveAt(0);
-        return NextFrame(received);
-      }
-      received.RemoveRange(0, frame.Length);
-      return frame;
     }
 
     /// <summary>
