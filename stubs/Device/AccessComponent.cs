@@ -1,6 +1,6 @@
 // Part of the device stand-in: a plain stand-in for the access component's
-// firmware side of the link, as shared/PROTOCOL.md lays it out. It keeps what
-// it receives in memory and prints it; nothing is flashed.
+// firmware side of the link: the frames, the session and the clusters the updater
+// uses. It keeps what it receives in memory and prints it; nothing is flashed.
 namespace FWUpdater.Device
 {
   using System;
@@ -25,6 +25,7 @@ namespace FWUpdater.Device
     private const ushort TagBundleVersion = 0x0205;
     private const int MaxPlainBlock = 232;
     private const int MaxEncryptedBlock = 237;
+    private static readonly byte[] BundleImageStart = { 0x41, 0x42, 0x55, 0x53, 0x46, 0x57, 0x55, 0x50, 2 };
 
     private readonly Action<byte[]> send;
     private readonly string serialNumber;
@@ -386,6 +387,10 @@ namespace FWUpdater.Device
       if (this.fwValid == 1 && this.newFwVersion != null)
       {
         this.fwVersion = this.newFwVersion;
+      }
+      if (this.fwValid == 1 && this.plainData.Take(BundleImageStart.Length).SequenceEqual(BundleImageStart))
+      {
+        this.bib[TagBundleVersion] = this.plainData.Skip(BundleImageStart.Length).Take(16).ToArray();
       }
       foreach (KeyValuePair<ushort, byte[]> record in this.newBib)
       {

@@ -7,7 +7,7 @@ namespace FWUpdater.Tests
   using System.Text;
 
   /// <summary>
-  /// builds update images as shared/PROTOCOL.md lays them out
+  /// builds update images in the layouts that the updater's image checks read
   /// </summary>
   internal static class Images
   {

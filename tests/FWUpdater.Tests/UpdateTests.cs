@@ -99,6 +99,7 @@ namespace FWUpdater.Tests
         device.WaitForLine(string.Format("plain FW received: {0} bytes, CRC16 0x{1:X4}", image.Length, Images.Crc16(image)), 20);
         window.WaitForStatus("FW Update succeeded", 80);
         window.WaitFor(() => window.Statuses.Count(s => s == "Connected with SN750001") == 2, 20);
+        window.WaitFor(() => window.Text("lbl_curFwVersionValue") == "03.02.00", 5);
       }
     }
 
