@@ -275,8 +275,8 @@ public class MainWindow : Form
           port.name = port.name.Substring(port.name.LastIndexOf("(") + 1);
           port.name = port.name.Substring(0, port.name.Length - 1);
           port.vid = p.GetPropertyValue("PNPDeviceID").ToString();
-          port.description = p.GetPropertyValue("Description").ToString();
-          port.manufacturer = p.GetPropertyValue("Manufacturer").ToString();
+          port.description = p.GetPropertyValue("Description")?.ToString();
+          port.manufacturer = p.GetPropertyValue("Manufacturer")?.ToString();
           Match vidMatch = Regex.Match(port.vid, vidPattern, RegexOptions.IgnoreCase);
           Match pidMatch = Regex.Match(port.vid, pidPattern, RegexOptions.IgnoreCase);
           if (vidMatch.Success)
@@ -2473,6 +2473,7 @@ public class MainWindow : Form
                   encryptedFwHex = encryptedFwHex.Remove(0, (int)newFwSize);
 
                   newBibSize = 0;
+                  newBibVersionString = null;
                   if (encryptedFwHex.Length > 16)
                   {
                     newBibVersionString = Encoding.UTF8.GetString(encryptedFwHex.Mid(0, 16));
@@ -2755,7 +2756,7 @@ public class MainWindow : Form
         }
         else
         {
-          this.bibUpdateOn = true;
+          this.bibUpdateOn = this.newBibVersionString != null;
           this.DataOut((byte)0xff, (byte)0x00, (byte)0xF1, (byte)0x05, (byte)0x01, ++this.jobCnt, pldCtrl, (byte)this.outFrame.Length, ref this.outFrame);
         }
 

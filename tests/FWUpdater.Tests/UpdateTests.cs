@@ -68,6 +68,22 @@ namespace FWUpdater.Tests
     }
 
     [Fact]
+    public void EncryptedF1UpdateWithoutBibSectionLeavesTheBibAlone()
+    {
+      byte[] body = Images.F1Body(0x46, "01.00.00", "01.00.00", 64, "01.06.00", Images.Fw(128), "01.01.00", new byte[0]);
+      string image = Images.Save(Images.WithCrc(body.Take(body.Length - 20).ToArray()), "f1-nobib");
+      using (DeviceStandIn device = new DeviceStandIn("--bundle", ""))
+      using (UpdaterWindow window = Connect(device, Connected76))
+      {
+        Update(window, image);
+        window.WaitForStatus("FW Update succeeded", 40);
+        window.WaitFor(() => window.Statuses.Count(s => s == Connected76) == 2, 20);
+        device.WaitForLine("rebooted: FW 01.06.00, BT 01.00.00, BIB 01.00.00", 1);
+        Assert.Empty(window.Messages);
+      }
+    }
+
+    [Fact]
     public void BundleUpdateWithBtPartOnA76()
     {
       byte[] app = Images.WithCrc(Images.F1Body(0x46, "01.00.00", "01.00.00", 64, "01.06.00", Images.Fw(128), "01.01.00", new byte[0]));
