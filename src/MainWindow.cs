@@ -1865,11 +1865,11 @@ public class MainWindow : Form
 
           if (fileCrc.SequenceEqual(fileHash))
           {
-            byte[] header2 = new byte[8];
-            byte[] str2 = { 0x41, 0x42, 0x55, 0x53, 0x46, 0x57, 0x55, 0x50 };  //"ABUSFWUP"
-            Array.Copy(imageContent, header2, 8);
+            byte[] magic = new byte[8];
+            byte[] expectedMagic = { 0x41, 0x42, 0x55, 0x53, 0x46, 0x57, 0x55, 0x50 };  //"ABUSFWUP"
+            Array.Copy(imageContent, magic, 8);
 
-            if (header2.SequenceEqual(str2))
+            if (magic.SequenceEqual(expectedMagic))
             {
               Array.Copy(imageContent, header, 16);
               Array.Copy(imageContent, 16, imageContent, 0, imageContent.Length - 16);
@@ -2072,11 +2072,11 @@ public class MainWindow : Form
             this.newFwCrc = (UInt16)crc.Get_crc((void*)forC, newFwHex.Length);
             Marshal.FreeHGlobal(forC);
 
-            byte[] str2 = new byte[8];
-            byte[] strCheck = { 0x41, 0x42, 0x55, 0x53, 0x46, 0x57, 0x55, 0x50 };  //"ABUSFWUP"
-            Array.Copy(this.newFwHex, str2, 8);
+            byte[] magic = new byte[8];
+            byte[] expectedMagic = { 0x41, 0x42, 0x55, 0x53, 0x46, 0x57, 0x55, 0x50 };  //"ABUSFWUP"
+            Array.Copy(this.newFwHex, magic, 8);
 
-            if (str2.SequenceEqual(strCheck))
+            if (magic.SequenceEqual(expectedMagic))
             {
               byte deviceId1 = this.newFwHex[25];
               byte deviceId2 = this.newFwHex[25];
@@ -2223,10 +2223,10 @@ public class MainWindow : Form
           {
             Array.Resize(ref encryptedFwHex, encryptedFwHex.Length - 2);
 
-            byte[] str2 = new byte[8];
-            byte[] strCheck = { 0x41, 0x42, 0x55, 0x53, 0x46, 0x57, 0x55, 0x50 };  //"ABUSFWUP"
-            Array.Copy(encryptedFwHex, str2, 8);
-            if (str2.SequenceEqual(strCheck))
+            byte[] magic = new byte[8];
+            byte[] expectedMagic = { 0x41, 0x42, 0x55, 0x53, 0x46, 0x57, 0x55, 0x50 };  //"ABUSFWUP"
+            Array.Copy(encryptedFwHex, magic, 8);
+            if (magic.SequenceEqual(expectedMagic))
             {
               encryptedFwHex = encryptedFwHex.Remove(0, 8);
               if (encryptedFwHex[0] == 1 || encryptedFwHex[0] == 3)
