@@ -62,7 +62,6 @@ public class MainWindow : Form
     private byte[] curHwVersion;
     private byte[] curBibVersion;
     private byte[] curBootloaderVersion;
-    private byte[] curBtlVersion;
     private byte[] curBTVersion;
     private byte[] curWLANVersion;
     private UInt32 curShadowSize;
@@ -1013,8 +1012,8 @@ public class MainWindow : Form
             this.curBatteryLevel = inBytes[48];
             this.curBibVersion = new byte[16];
             Array.Copy(inBytes, 49, this.curBibVersion, 0, 16);
-            this.curBtlVersion = new byte[16];
-            Array.Copy(inBytes, 65, this.curBtlVersion, 0, 16);
+            this.curBootloaderVersion = new byte[16];
+            Array.Copy(inBytes, 65, this.curBootloaderVersion, 0, 16);
 
 
             if (lbl_curFwVersionLabel.InvokeRequired)
@@ -2282,7 +2281,7 @@ public class MainWindow : Form
                   }
                   if (deviceId == 0xff)
                   {//bootloader update
-                    String currentBootloaderVersion = Encoding.UTF8.GetString(this.curBtlVersion);
+                    String currentBootloaderVersion = Encoding.UTF8.GetString(this.curBootloaderVersion);
                     if (newFwVersionString.CompareTo(newPlainFwVersion) < 0)
                     {
                       this.ShowMsgBox("Update", "New FW is not compatible!");
