@@ -718,7 +718,7 @@ public class MainWindow : Form
       pldCtrl.protocolVersion = 1;    //2 for CC20
       pldCtrl.aes = 0;
       pldCtrl.ack = (0 << 1) | 0x00;
-      this.DataOut((byte)0xff, (byte)0x00, (byte)0x01, (byte)0x00, cmdVersion, ++this.jobCnt, pldCtrl, (byte)this.outFrame.Length, ref this.outFrame);
+      this.DataOut(0xff, 0x00, 0x01, 0x00, cmdVersion, ++this.jobCnt, pldCtrl, (byte)this.outFrame.Length, ref this.outFrame);
 
     }
 
@@ -737,8 +737,8 @@ public class MainWindow : Form
       }
 
       pldCtrl.ack = (1 << 1) | 0x01;
-      this.commHandler.frameParam.dst = (byte)0xff;
-      this.commHandler.frameParam.src = (byte)0x00;
+      this.commHandler.frameParam.dst = 0xff;
+      this.commHandler.frameParam.src = 0x00;
       this.commHandler.frameParam.cluster = cluster;
       this.commHandler.frameParam.cmd = cmd;
       this.commHandler.frameParam.cmdVersion = cmdVersion;
@@ -757,7 +757,7 @@ public class MainWindow : Form
       pldCtrl.ack = 0;
       pldCtrl.protocolVersion = 1;    //2 for CC20
 
-      this.DataOut((byte)0xff, (byte)0x00, (byte)0xF0, (byte)0xFF, (byte)0x01, ++this.jobCnt, pldCtrl, (byte)0, ref this.outFrame);
+      this.DataOut(0xff, 0x00, 0xF0, 0xFF, 0x01, ++this.jobCnt, pldCtrl, 0, ref this.outFrame);
     }
 
     //Cluster 1
@@ -771,11 +771,11 @@ public class MainWindow : Form
 
       switch (cmd)
       {
-        case (byte)0x00: //Associate
+        case 0x00: //Associate
           {
             if (dirMsgType == 0x2)                               //NACK command
             {
-              if (inBytes[12] == (byte)114)
+              if (inBytes[12] == 114)
               {
                 this.associateCmdVersion++;
                 this.SendAssociateRequest(associateCmdVersion);
@@ -858,7 +858,7 @@ public class MainWindow : Form
             break;
           }
 
-        case (byte)0x03: //connect
+        case 0x03: //connect
           {
             if (dirMsgType == 0x1)                              //Done command
             {
@@ -887,7 +887,7 @@ public class MainWindow : Form
             break;
           }
 
-        case (byte)0x15: //SetInitTxCounter
+        case 0x15: //SetInitTxCounter
           {
             if (dirMsgType == 0x1)                              //Done command
             {
@@ -911,7 +911,7 @@ public class MainWindow : Form
 
       switch (cmd)
       {
-        case (byte)0x00: //Reboot
+        case 0x00: //Reboot
           {
             if (this.fwUpdateOn)
             {
@@ -931,7 +931,7 @@ public class MainWindow : Form
             break;
           }
 
-        case (byte)0x01: //Get latest ParaRes and InstallNr
+        case 0x01: //Get latest ParaRes and InstallNr
           {
             if(this.bundleUpdateProgress == BundleUpdate_Progress_t.bundleUpdateBundleVersion)
             {
@@ -999,7 +999,7 @@ public class MainWindow : Form
             break;
           }
 
-        case (byte)0x02: //Get device info
+        case 0x02: //Get device info
           {
             this.curFwVersion = new byte[16];
             Array.Copy(inBytes, 12, this.curFwVersion, 0, 16);
@@ -1044,7 +1044,7 @@ public class MainWindow : Form
             }
             break;
           }
-        case (byte)0x03:    //Get bundle version
+        case 0x03:    //Get bundle version
           {
             this.curBundleVersion = new byte[16];
             if (dirMsgType == 0x1)                               //data command
@@ -1078,7 +1078,7 @@ public class MainWindow : Form
             this.GetBTVersion();
             break;
           }
-        case (byte)0x04:    //Get BT version
+        case 0x04:    //Get BT version
           {
             this.curBTVersion = new byte[16];
             if (dirMsgType == 0x1)                               //data command
@@ -1088,7 +1088,7 @@ public class MainWindow : Form
             this.GetWLANVersion();
             break;
           }
-        case (byte)0x05:    //Get WLAN version
+        case 0x05:    //Get WLAN version
           {
             this.curWLANVersion = new byte[16];
             if (dirMsgType == 0x1)                               //data command
@@ -1099,7 +1099,7 @@ public class MainWindow : Form
             break;
           }
 
-        case (byte)0xff: //reboot done
+        case 0xff: //reboot done
           {
             if (this.ipSettingOn)
             {
@@ -1148,7 +1148,7 @@ public class MainWindow : Form
       {
         switch (cmd)
         {
-          case (byte)0x00: //initiate FW update ()
+          case 0x00: //initiate FW update ()
             {
               if (this.fwUpdateOn)
               {
@@ -1188,7 +1188,7 @@ public class MainWindow : Form
             break;
             }
 
-          case (byte)0x01: //Update BIB mode enter command
+          case 0x01: //Update BIB mode enter command
             {
               if (this.bibUpdateOn)
               {
@@ -1202,7 +1202,7 @@ public class MainWindow : Form
               break;
             }
 
-          case (byte)0x02: //transfer FW data
+          case 0x02: //transfer FW data
             {
               if (accReq == 1 && inBytes[12] != 0)
               {
@@ -1217,7 +1217,7 @@ public class MainWindow : Form
               break;
             }
 
-          case (byte)0x03: //check FW CRC
+          case 0x03: //check FW CRC
             {
 
               if ((ushort)(inBytes[13] * 256 + inBytes[12]) == this.newFwCrc)
@@ -1234,10 +1234,10 @@ public class MainWindow : Form
               }
               break;
             }
-          case (byte)0x04: //set parameter for encrypted FW data
-          case (byte)0x05: //first block of encrypted FW data
-          case (byte)0x06: //next block of encrypted FW data
-          case (byte)0x08: //first block of encrypted BT FW data
+          case 0x04: //set parameter for encrypted FW data
+          case 0x05: //first block of encrypted FW data
+          case 0x06: //next block of encrypted FW data
+          case 0x08: //first block of encrypted BT FW data
             {
               if (dirMsgType == 0x2)                               //NACK command
               {
@@ -1265,7 +1265,7 @@ public class MainWindow : Form
               }
               break;
             }
-          case (byte)0x07: //end of encrypted FW data transfer, CRC checked
+          case 0x07: //end of encrypted FW data transfer, CRC checked
             {
               if (dirMsgType == 0x2)                               //NACK command
               {
@@ -1293,7 +1293,7 @@ public class MainWindow : Form
               }
               break;
             }
-          case (byte)0x09: //update BT FW (after fw download)
+          case 0x09: //update BT FW (after fw download)
             {
               if (dirMsgType == 0x2 || (accReq == 2 && inBytes[12] == 0))
               {
@@ -1308,7 +1308,7 @@ public class MainWindow : Form
             }
 
 
-          case (byte)0x0A: //Start firmware update
+          case 0x0A: //Start firmware update
             {
               this.fwUpdateTimer.Interval = 65000;
               this.fwUpdateTimer.Start();
@@ -1332,7 +1332,7 @@ public class MainWindow : Form
       //error in response message
         this.ShowMsgBox("FW Update", "Error occurred! Please try again!");
         this.statusLabel.Text = "Error occurred! Please try again!";
-        if(cmd == (byte)0x02)
+        if(cmd == 0x02)
         {
           this.fsReadProgress = FsRead_Progress_t.fsReadEnd;
         }
@@ -1344,7 +1344,7 @@ public class MainWindow : Form
       {
         switch (cmd)
         {
-          case (byte)0x00: //Prepare fss
+          case 0x00: //Prepare fss
             {
               if (this.ipSettingOn)
               {
@@ -1357,7 +1357,7 @@ public class MainWindow : Form
               break;
             }
 
-          case (byte)0x01: //Leave fss
+          case 0x01: //Leave fss
             {
               if (this.ipSettingOn)
               {
@@ -1370,7 +1370,7 @@ public class MainWindow : Form
               break;
             }
 
-          case (byte)0x02: //Read netConfig.bin, netIPv4IP.bin. netIPv4Netmask.bin, netIPv4Gateway.bin and InstallationNr.bin
+          case 0x02: //Read netConfig.bin, netIPv4IP.bin. netIPv4Netmask.bin, netIPv4Gateway.bin and InstallationNr.bin
             {
               if (this.fsReadProgress == FsRead_Progress_t.fsReadNetConfig)
               {
@@ -1466,7 +1466,7 @@ public class MainWindow : Form
               break;
             }
 
-          case (byte)0x03: //Write netConfig.bin, netIPv4IP.bin. netIPv4Netmask.bin, netIPv4Gateway.bin
+          case 0x03: //Write netConfig.bin, netIPv4IP.bin. netIPv4Netmask.bin, netIPv4Gateway.bin
             {
               if (fileExists == 0)
               {
@@ -1520,7 +1520,7 @@ public class MainWindow : Form
       {
         switch (cmd)
         {
-          case (byte)0x00: //set BIB access parameter success
+          case 0x00: //set BIB access parameter success
             {
               if (this.bibUpdateOn || this.bundleVersionUpdateOn)
               {
@@ -1534,7 +1534,7 @@ public class MainWindow : Form
               break;
             }
 
-          case (byte)0x01: //reset BIB access parameter success
+          case 0x01: //reset BIB access parameter success
             {
               if (this.bibUpdateOn)
               {
@@ -1554,7 +1554,7 @@ public class MainWindow : Form
               break;
             }
 
-          case (byte)0x02: //start BIB update
+          case 0x02: //start BIB update
             {
               if (this.bibUpdateOn)
               {
@@ -1571,25 +1571,25 @@ public class MainWindow : Form
               break;
             }
 
-          case (byte)0x08: //Transfering BIB update ()
+          case 0x08: //Transfering BIB update ()
             {
               this.TransferBibUpdate();
               break;
             }
 
-          case (byte)0x09: //Transfering BIB update last datablock()
+          case 0x09: //Transfering BIB update last datablock()
             {
               this.TransferBibUpdate();
               break;
             }
 
-          case (byte)0x07: //BIB update finished
+          case 0x07: //BIB update finished
             {
               this.LeaveBib();
               break;
             }
 
-          case (byte)0x03: //Read BIB parameter (access level and write/read counter successfully read)
+          case 0x03: //Read BIB parameter (access level and write/read counter successfully read)
             {
               if (this.bibReadProgress == BibRead_Progress_t.bibReadInstallNo)
               {
@@ -1605,7 +1605,7 @@ public class MainWindow : Form
               }
               break;
             }
-          case (byte)0x04: //Bib write of bundle version finished
+          case 0x04: //Bib write of bundle version finished
             {
               if (this.bundleVersionUpdateOn)
               {
@@ -1652,7 +1652,7 @@ public class MainWindow : Form
 
       if (this.sendDoneMsg)
       {
-        if (dirMsgType == ((byte)(0x01)) || dirMsgType == ((byte)(0x02)))
+        if (dirMsgType == 0x01 || dirMsgType == 0x02)
         {
           this.SendDoneMsg(src, cmd, cmdVersion, jobNo, 0, inBytes);
           System.Threading.Thread.Sleep(5);
@@ -1880,7 +1880,7 @@ public class MainWindow : Form
               Array.Resize(ref imageContent, imageContent.Length - 36);
               byte deviceId = header[9];
               if ((this.devSnMsb[2] == (byte)'8' && this.devSnMsb[3] == (byte)'2' && deviceId == (byte)'2') ||
-                  (this.devSnMsb[2] == (byte)'6' && deviceId == (byte)0x01)||
+                  (this.devSnMsb[2] == (byte)'6' && deviceId == 0x01)||
                   (this.devSnMsb[2] == (byte)'8' && this.devSnMsb[3] == (byte)'0' && deviceId == (byte)'0'))
               {
 
@@ -1931,7 +1931,7 @@ public class MainWindow : Form
                 this.newFWAdr = this.newFWAdr * 256 + verAdrConfig[0];
 
                 encryptedFwSize = (uint)(plainFwBlockSize - 4);
-                Array.Copy(verAdrConfig, 4, newFwHex, (int)0, (verAdrConfig.Length - 4));
+                Array.Copy(verAdrConfig, 4, newFwHex, 0, (verAdrConfig.Length - 4));
 
                 Array.Copy(imageContent, plainFwBlockSize, imageContent, 0, imageContent.Length - plainFwBlockSize);
                 Array.Resize(ref imageContent, imageContent.Length - plainFwBlockSize);
@@ -2234,9 +2234,9 @@ public class MainWindow : Form
 
                 byte deviceId = encryptedFwHex[0];
                 byte fwDeviceId = (byte)((this.devSnMsb[2] - '0') * 10 + (this.devSnMsb[3] - '0'));
-                if ((this.devSnMsb[2] == (byte)'6' && deviceId == (byte)0x3c) ||
-                  (this.devSnMsb[2] == (byte)'8' && this.devSnMsb[3] == (byte)'4' && deviceId == (byte)0x50) ||
-                  (this.devSnMsb[2] == (byte)'7' && (this.devSnMsb[3] == (byte)'6' || this.devSnMsb[3] == (byte)'7') && deviceId == (byte)0x46) ||
+                if ((this.devSnMsb[2] == (byte)'6' && deviceId == 0x3c) ||
+                  (this.devSnMsb[2] == (byte)'8' && this.devSnMsb[3] == (byte)'4' && deviceId == 0x50) ||
+                  (this.devSnMsb[2] == (byte)'7' && (this.devSnMsb[3] == (byte)'6' || this.devSnMsb[3] == (byte)'7') && deviceId == 0x46) ||
                   (fwDeviceId == deviceId) ||
                   (deviceId == 0xfe && this.curBTVersion != null) ||
                   (deviceId == 0xfd && this.curWLANVersion != null))
@@ -2527,7 +2527,7 @@ public class MainWindow : Form
       pldCtrl.aes = 1;                            //flag for aes encryption
       pldCtrl.ack = 0;
 
-      this.DataOut((byte)0xff, (byte)0x00, (byte)0xF0, (byte)0x02, (byte)0x01, ++this.jobCnt, pldCtrl, 0, ref this.outFrame);
+      this.DataOut(0xff, 0x00, 0xF0, 0x02, 0x01, ++this.jobCnt, pldCtrl, 0, ref this.outFrame);
     }
 
     private void GetBundleVersion()
@@ -2539,7 +2539,7 @@ public class MainWindow : Form
       pldCtrl.aes = 1;                            //flag for aes encryption
       pldCtrl.ack = 0;
 
-      DataOut((byte)0xff, (byte)0x00, (byte)0xF0, (byte)0x03, (byte)0x01, ++jobCnt, pldCtrl, 0, ref outFrame);
+      DataOut(0xff, 0x00, 0xF0, 0x03, 0x01, ++jobCnt, pldCtrl, 0, ref outFrame);
     }
     private void GetBTVersion()
     {
@@ -2550,7 +2550,7 @@ public class MainWindow : Form
       pldCtrl.aes = 1;                            //flag for aes encryption
       pldCtrl.ack = 0;
 
-      DataOut((byte)0xff, (byte)0x00, (byte)0xF0, (byte)0x04, (byte)0x01, ++jobCnt, pldCtrl, 0, ref outFrame);
+      DataOut(0xff, 0x00, 0xF0, 0x04, 0x01, ++jobCnt, pldCtrl, 0, ref outFrame);
     }
     private void GetWLANVersion()
     {
@@ -2561,7 +2561,7 @@ public class MainWindow : Form
       pldCtrl.aes = 1;                            //flag for aes encryption
       pldCtrl.ack = 0;
 
-      DataOut((byte)0xff, (byte)0x00, (byte)0xF0, (byte)0x05, (byte)0x01, ++jobCnt, pldCtrl, 0, ref outFrame);
+      DataOut(0xff, 0x00, 0xF0, 0x05, 0x01, ++jobCnt, pldCtrl, 0, ref outFrame);
     }
 
     private void StartUpdate()
@@ -2666,7 +2666,7 @@ public class MainWindow : Form
         this.outFrame[1] = (byte)(((this.newFWAdr + this.updateOffset) >> 8) & 0xFF);
         this.outFrame[2] = (byte)(((this.newFWAdr + this.updateOffset) >> 16) & 0xFF);
         this.outFrame[3] = (byte)(((this.newFWAdr + this.updateOffset) >> 24) & 0xFF);
-        this.DataOut((byte)0xff, (byte)0x00, (byte)0xF1, (byte)0x02, (byte)0x01, ++this.jobCnt, pldCtrl, (byte)this.outFrame.Length, ref this.outFrame);
+        this.DataOut(0xff, 0x00, 0xF1, 0x02, 0x01, ++this.jobCnt, pldCtrl, (byte)this.outFrame.Length, ref this.outFrame);
         this.updateOffset += transferLength;
 
         if(this.progressBar_fwUpdate.InvokeRequired)
@@ -2690,7 +2690,7 @@ public class MainWindow : Form
           this.outFrame[3] = (byte)(((this.newFwSize) >> 8) & 0xFF);
           this.outFrame[4] = (byte)(((this.newFwSize) >> 16) & 0xFF);
           this.outFrame[5] = (byte)(((this.newFwSize) >> 24) & 0xFF);
-          this.DataOut((byte)0xff, (byte)0x00, (byte)0xF1, (byte)0x03, (byte)0x01, ++this.jobCnt, pldCtrl, (byte)this.outFrame.Length, ref this.outFrame);
+          this.DataOut(0xff, 0x00, 0xF1, 0x03, 0x01, ++this.jobCnt, pldCtrl, (byte)this.outFrame.Length, ref this.outFrame);
         }
         else
         {
@@ -2700,7 +2700,7 @@ public class MainWindow : Form
           this.outFrame[1] = (byte)(((this.newFWAdr + this.updateOffset) >> 8) & 0xFF);
           this.outFrame[2] = (byte)(((this.newFWAdr + this.updateOffset) >> 16) & 0xFF);
           this.outFrame[3] = (byte)(((this.newFWAdr + this.updateOffset) >> 24) & 0xFF);
-          this.DataOut((byte)0xff, (byte)0x00, (byte)0xF1, (byte)0x02, (byte)0x01, ++this.jobCnt, pldCtrl, (byte)this.outFrame.Length, ref this.outFrame);
+          this.DataOut(0xff, 0x00, 0xF1, 0x02, 0x01, ++this.jobCnt, pldCtrl, (byte)this.outFrame.Length, ref this.outFrame);
           this.updateOffset = size;
           if (this.progressBar_fwUpdate.InvokeRequired)
           {
@@ -2731,7 +2731,7 @@ public class MainWindow : Form
       this.outFrame[0] = (byte)(this.blockSize & 0xFF);
       this.outFrame[1] = (byte)((this.blockSize >> 8) & 0xFF);
       Array.Copy(Encoding.UTF8.GetBytes(this.newFwVersionString), 0, this.outFrame, 2, 16);
-      this.DataOut((byte)0xff, (byte)0x00, (byte)0xF1, (byte)0x04, (byte)0x01, ++this.jobCnt, pldCtrl, (byte)this.outFrame.Length, ref this.outFrame);
+      this.DataOut(0xff, 0x00, 0xF1, 0x04, 0x01, ++this.jobCnt, pldCtrl, (byte)this.outFrame.Length, ref this.outFrame);
     }
 
     private void TransferFwDataEncrytped()
@@ -2751,12 +2751,12 @@ public class MainWindow : Form
         this.updateOffset += this.blockSize;
         if(this.btUpdateAvailable)
         {
-          this.DataOut((byte)0xff, (byte)0x00, (byte)0xF1, (byte)0x08, (byte)0x01, ++this.jobCnt, pldCtrl, (byte)this.outFrame.Length, ref this.outFrame);
+          this.DataOut(0xff, 0x00, 0xF1, 0x08, 0x01, ++this.jobCnt, pldCtrl, (byte)this.outFrame.Length, ref this.outFrame);
         }
         else
         {
           this.bibUpdateOn = this.newBibVersionString != null;
-          this.DataOut((byte)0xff, (byte)0x00, (byte)0xF1, (byte)0x05, (byte)0x01, ++this.jobCnt, pldCtrl, (byte)this.outFrame.Length, ref this.outFrame);
+          this.DataOut(0xff, 0x00, 0xF1, 0x05, 0x01, ++this.jobCnt, pldCtrl, (byte)this.outFrame.Length, ref this.outFrame);
         }
 
         if (this.progressBar_fwUpdate.InvokeRequired)
@@ -2775,11 +2775,11 @@ public class MainWindow : Form
           this.updateOffset = 0;
         if(this.btUpdateAvailable)
         {
-          this.DataOut((byte)0xff, (byte)0x00, (byte)0xF1, (byte)0x09, (byte)0x01, ++this.jobCnt, pldCtrl, 0, ref this.outFrame);
+          this.DataOut(0xff, 0x00, 0xF1, 0x09, 0x01, ++this.jobCnt, pldCtrl, 0, ref this.outFrame);
         }
         else
         {
-          this.DataOut((byte)0xff, (byte)0x00, (byte)0xF1, (byte)0x07, (byte)0x01, ++this.jobCnt, pldCtrl, 0, ref this.outFrame);
+          this.DataOut(0xff, 0x00, 0xF1, 0x07, 0x01, ++this.jobCnt, pldCtrl, 0, ref this.outFrame);
         }
       }
       else
@@ -2788,7 +2788,7 @@ public class MainWindow : Form
         this.outFrame = this.newFwHex.Mid((int)this.updateOffset, this.blockSize);
         this.updateOffset += this.blockSize;
 
-        this.DataOut((byte)0xff, (byte)0x00, (byte)0xF1, (byte)0x06, (byte)0x01, ++this.jobCnt, pldCtrl, (byte)this.outFrame.Length, ref this.outFrame);
+        this.DataOut(0xff, 0x00, 0xF1, 0x06, 0x01, ++this.jobCnt, pldCtrl, (byte)this.outFrame.Length, ref this.outFrame);
 
         if (this.progressBar_fwUpdate.InvokeRequired)
         {
@@ -2810,7 +2810,7 @@ public class MainWindow : Form
       pldCtrl.protocolVersion = 1;              //2 for CC20
       pldCtrl.aes = 1;                            //flag for aes encryption
       pldCtrl.ack = 0;
-      this.DataOut((byte)0xff, (byte)0x00, (byte)0xF1, (byte)0x0A, (byte)0x01, ++this.jobCnt, pldCtrl, 0, ref this.outFrame);
+      this.DataOut(0xff, 0x00, 0xF1, 0x0A, 0x01, ++this.jobCnt, pldCtrl, 0, ref this.outFrame);
     }
 
     private void BibSetAccessLevel(Bib_AccessLevel_t accLvl)
@@ -2847,9 +2847,9 @@ public class MainWindow : Form
       this.curBundleVersion = new byte[16];
       this.curBundleVersion = Encoding.UTF8.GetBytes(this.newBundleVersionString);
       Array.Resize(ref this.curBundleVersion, 16);
-      this.outFrame[0] = (byte)(0x05);
-      this.outFrame[1] = (byte)(0x02);
-      this.outFrame[2] = (byte)(0x10);
+      this.outFrame[0] = 0x05;
+      this.outFrame[1] = 0x02;
+      this.outFrame[2] = 0x10;
       this.outFrame = this.outFrame.Append<byte>(this.curBundleVersion);
 
       ControlStruct_t pldCtrl;
@@ -2896,8 +2896,8 @@ public class MainWindow : Form
     {
 
       this.outFrame = new byte[2];
-      this.outFrame[0] = (byte)0x07;
-      this.outFrame[1] = (byte)0x07;
+      this.outFrame[0] = 0x07;
+      this.outFrame[1] = 0x07;
       ControlStruct_t pldCtrl;
 
       pldCtrl.protocolVersion = 1;              //2 for CC20
@@ -3054,7 +3054,7 @@ public class MainWindow : Form
       pldCtrl.ack = 0;
       pldCtrl.protocolVersion = 1;    //2 for CC20
 
-      this.DataOut((byte)0xff, (byte)0x00, (byte)0x01, (byte)0x03, (byte)0x01, ++this.jobCnt, pldCtrl, (byte)this.outFrame.Length, ref this.outFrame);
+      this.DataOut(0xff, 0x00, 0x01, 0x03, 0x01, ++this.jobCnt, pldCtrl, (byte)this.outFrame.Length, ref this.outFrame);
     }
 
     private void SendSetInitTxCounter()
@@ -3070,7 +3070,7 @@ public class MainWindow : Form
       pldCtrl.ack = 0;
       pldCtrl.protocolVersion = 1;    //2 for CC20
 
-      this.DataOut((byte)0xff, (byte)0x00, (byte)0x01, (byte)0x15, (byte)0x01, ++this.jobCnt, pldCtrl, (byte)this.outFrame.Length, ref this.outFrame);
+      this.DataOut(0xff, 0x00, 0x01, 0x15, 0x01, ++this.jobCnt, pldCtrl, (byte)this.outFrame.Length, ref this.outFrame);
     }
 
     private void EnterFWUpdate()
@@ -3295,7 +3295,7 @@ public class MainWindow : Form
       this.btn_nwkSetting.Visible = false;
       this.btn_update.Visible = true;
 
-      if (this.fixIpEnalbed == (byte)0)
+      if (this.fixIpEnalbed == 0)
       {
         this.radioButton_dhcp.Checked = true;
         this.lbl_ipAdr.Visible = false;
