@@ -1857,7 +1857,6 @@ public class MainWindow : Form
           byte[] fileCrc = new byte[32];
 
           Array.Copy(imageContent, imageContent.Length - 32, fileCrc, 0, 32);
-          Array.Resize(ref fileCrc, 32);
           Array.Resize(ref imageContent, imageContent.Length - 32);
           SHA256 sha256 = System.Security.Cryptography.SHA256.Create();
           byte[] fileHash = sha256.ComputeHash(imageContent);
@@ -1930,7 +1929,6 @@ public class MainWindow : Form
                 this.newFWAdr = this.newFWAdr * 256 + verAdrConfig[1];
                 this.newFWAdr = this.newFWAdr * 256 + verAdrConfig[0];
 
-                encryptedFwSize = (uint)(plainFwBlockSize - 4);
                 Array.Copy(verAdrConfig, 4, newFwHex, 0, (verAdrConfig.Length - 4));
 
                 Array.Copy(imageContent, plainFwBlockSize, imageContent, 0, imageContent.Length - plainFwBlockSize);
@@ -2746,7 +2744,6 @@ public class MainWindow : Form
 
       if (this.updateOffset == 0)
       {
-        this.outFrame = new byte[this.blockSize];
         this.outFrame = this.newFwHex.Mid((int)this.updateOffset, this.blockSize);
         this.updateOffset += this.blockSize;
         if(this.btUpdateAvailable)
@@ -2784,7 +2781,6 @@ public class MainWindow : Form
       }
       else
       {
-        this.outFrame = new byte[this.blockSize];
         this.outFrame = this.newFwHex.Mid((int)this.updateOffset, this.blockSize);
         this.updateOffset += this.blockSize;
 
@@ -2844,7 +2840,6 @@ public class MainWindow : Form
     {
 
       this.outFrame = new byte[3];
-      this.curBundleVersion = new byte[16];
       this.curBundleVersion = Encoding.UTF8.GetBytes(this.newBundleVersionString);
       Array.Resize(ref this.curBundleVersion, 16);
       this.outFrame[0] = 0x05;
@@ -2877,7 +2872,6 @@ public class MainWindow : Form
         payloadlength = payloadlength * 256 + this.newBibUpdate[this.bibUpdateOffset + 3];
         payloadlength = payloadlength * 256 + this.newBibUpdate[this.bibUpdateOffset + 2];
 
-        this.outFrame = new byte[payloadlength + 6];
         this.outFrame = this.newBibUpdate.Mid((int)this.bibUpdateOffset, (int)payloadlength + 6);
         this.bibUpdateOffset += (UInt32)(payloadlength + 6);
 
